@@ -1,0 +1,28 @@
+/*
+ * Picks the cell template for each module row and builds one DataTemplate per ModuleViewModel that
+ * creates a ListItemCS bound to that module. The template is cached on the view model so later
+ * calls reuse it, and non-module items get null.
+ */
+using Xamarin.Forms;
+using EasyIoTCloud.ViewModel;
+using EasyIoTCloud.CustomCells;
+
+namespace EasyIoTCloud
+{
+	class ModuleDataTemplateSelector : DataTemplateSelector
+	{
+		protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
+		{
+			var messageVm = item as ModuleViewModel;
+			if (messageVm == null)
+			{
+				return null;
+			}
+			if (messageVm.ModuleTemplate != null)
+				return messageVm.ModuleTemplate;
+			// Load the template
+			messageVm.ModuleTemplate = new DataTemplate(() => new ListItemCS(messageVm));
+			return messageVm.ModuleTemplate;
+		}
+	}
+}
