@@ -83,8 +83,8 @@ namespace EasyIoTCloud.Data
 
         public AppSettings()
         {
-            Schema = "https";
-            Hostname = "api-host.example";
+            Schema = System.Environment.GetEnvironmentVariable("APP_SCHEMA") ?? "https";
+            Hostname = System.Environment.GetEnvironmentVariable("APP_HOSTNAME") ?? "api-host.example";
         }
 
         #endregion

@@ -225,6 +225,22 @@ namespace EasyIoTCloud.Data
             }
         }
 
+        private void loginGetResponsetStreamCallback(IAsyncResult result)
+        {
+            AuthItem authItem = new AuthItem();
+            try
+            {
+                HttpWebRequest request = (HttpWebRequest)result.AsyncState;
+                StreamReader streamRead = new StreamReader(request.EndGetResponse(result).GetResponseStream());
+                authItem = JsonConvert.DeserializeObject<AuthItem>(streamRead.ReadToEnd()) ?? authItem;
+            }
+            catch (Exception) { }
+            if (LoginEvent != null)
+            {
+                LoginEvent(this, authItem);
+            }
+        }
+
         public void SignIn(string username, string password, string email)
         {
             regEmail = email;
@@ -268,6 +284,22 @@ namespace EasyIoTCloud.Data
                 {
                     RegisterEvent(this, new SimpleResponse());
                 }
+            }
+        }
+
+        private void registerGetResponsetStreamCallback(IAsyncResult result)
+        {
+            SimpleResponse response = new SimpleResponse();
+            try
+            {
+                HttpWebRequest request = (HttpWebRequest)result.AsyncState;
+                StreamReader streamRead = new StreamReader(request.EndGetResponse(result).GetResponseStream());
+                response = JsonConvert.DeserializeObject<SimpleResponse>(streamRead.ReadToEnd()) ?? response;
+            }
+            catch (Exception) { }
+            if (RegisterEvent != null)
+            {
+                RegisterEvent(this, response);
             }
         }
 

@@ -1,0 +1,75 @@
+// Plays the user's, the renderer's and Android's part for the tests: one app started through
+// MainActivity on the stand-in host, the server stand-in on port 80, and the machine's network
+// switched on and off (the tests run inside `unshare -n`, see README.md).
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.OS;
+using Xamarin.Forms;
+
+static class Phone
+{
+    static readonly Lazy<bool> Started = new Lazy<bool>(() =>
+    {
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory().FullName);
+        Environment.SetEnvironmentVariable("APP_SCHEMA", "http");
+        Environment.SetEnvironmentVariable("APP_HOSTNAME", "localhost");
+        var data = Path.Combine(AppContext.BaseDirectory, "data.json");
+        new Thread(() => CloudServer.Run("http://+:80/", data)) { IsBackground = true }.Start();
+        new Thread(Looper.MainLooper.Loop) { IsBackground = true }.Start();
+        Network(true);
+        return true;
+    });
+
+    public static Android.App.Activity Launch()
+    {
+        _ = Started.Value;
+        var activity = Launcher.Launch();
+        Ui(() => 0);
+        return activity;
+    }
+
+    public static T Ui<T>(Func<T> func)
+    {
+        if (Thread.CurrentThread == Looper.MainLooper.Thread)
+            return func();
+        var result = new TaskCompletionSource<T>();
+        Looper.MainLooper.Post(() =>
+        {
+            try { result.SetResult(func()); }
+            catch (Exception e) { result.SetException(e); }
+        });
+        return result.Task.Wait(10000) ? result.Task.Result : throw new TimeoutException();
+    }
+
+    public static void Ui(Action action) => Ui(() => { action(); return 0; });
+
+    public static T WaitFor<T>(Func<T> func, int seconds = 10) where T : class
+    {
+        for (var end = DateTime.UtcNow.AddSeconds(seconds); DateTime.UtcNow < end; Thread.Sleep(100))
+        {
+            var result = Ui(() => { try { return func(); } catch (Exception) { return null; } });
+            if (result != null)
+                return result;
+        }
+        throw new TimeoutException();
+    }
+
+    // The page the user sees: the root page, or the top of the detail page's navigation stack.
+    public static Page Shown() => Ui(() =>
+    {
+        var root = Application.Current.MainPage;
+        return root is MasterDetailPage main ? ((NavigationPage)main.Detail).CurrentPage : root;
+    });
+
+    public static T Shown<T>() where T : Page => WaitFor(() => Shown() as T);
+
+    public static T[] All<T>(Element element) => Ui(() => element.Descendants().OfType<T>().ToArray());
+
+    public static void Network(bool up) => Process.Start("sh", new[] { "-c", up
+        ? "ip link add veth0 type veth peer name veth1 && ip link set veth0 up && ip link set veth1 up"
+        : "ip link del veth0" }).WaitForExit();
+}
