@@ -5,6 +5,9 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Runtime.CompilerServices;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.OS;
@@ -12,11 +15,16 @@ using Xamarin.Forms;
 
 static class Phone
 {
-    static readonly Lazy<bool> Started = new Lazy<bool>(() =>
+    [ModuleInitializer]
+    internal static void PointAtServer()
     {
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory().FullName);
         Environment.SetEnvironmentVariable("APP_SCHEMA", "http");
         Environment.SetEnvironmentVariable("APP_HOSTNAME", "localhost");
+    }
+
+    static readonly Lazy<bool> Started = new Lazy<bool>(() =>
+    {
         var data = Path.Combine(AppContext.BaseDirectory, "data.json");
         new Thread(() => CloudServer.Run("http://+:80/", data)) { IsBackground = true }.Start();
         new Thread(Looper.MainLooper.Loop) { IsBackground = true }.Start();
@@ -68,6 +76,20 @@ static class Phone
     public static T Shown<T>() where T : Page => WaitFor(() => Shown() as T);
 
     public static T[] All<T>(Element element) => Ui(() => element.Descendants().OfType<T>().ToArray());
+
+    // Another client of the server: the account in the server's data file.
+    static readonly HttpClient Client = new HttpClient { DefaultRequestHeaders = { { "x-token",
+        Convert.ToBase64String(Encoding.UTF8.GetBytes("homeowner:secret1")) } } };
+
+    public static void SetOnServer(string parameterId, string value) =>
+        Client.PostAsync("http://localhost//Api/Control/Parameter/SetValue/" + parameterId + "/" + value, null).Result.EnsureSuccessStatusCode();
+
+    // The parameter as the server holds it: its value and time.
+    public static string OnServer(string parameterId) =>
+        System.Text.Json.JsonDocument.Parse(Client.GetStringAsync("http://localhost//Api/Control/Module/List").Result)
+            .RootElement.GetProperty("Modules").EnumerateArray().SelectMany(m => m.GetProperty("Parameters").EnumerateArray())
+            .Where(p => p.GetProperty("Id").GetString() == parameterId)
+            .Select(p => p.GetProperty("Value").GetString() + " " + p.GetProperty("Timestamp").GetDateTime().ToString("O")).Single();
 
     public static void Network(bool up) => Process.Start("sh", new[] { "-c", up
         ? "ip link add veth0 type veth peer name veth1 && ip link set veth0 up && ip link set veth1 up"

@@ -379,6 +379,7 @@ namespace EasyIoTCloud.Data
             string token = Convert.ToBase64String(Encoding.UTF8.GetBytes(AppSettings.Instance.Username + ":" + AppSettings.Instance.Password));
 
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(getBaseUrl() + "/Api/Realtime/EventStream?authorization=" + token + "&lastEventId=" + _lastEventId + "&r=" + DateTime.Now.Ticks.ToString());
+            _httpWebRequest = request;
             request.BeginGetResponse(new AsyncCallback(eventsCallback), request);
         }
 
@@ -392,7 +393,7 @@ namespace EasyIoTCloud.Data
                     using (StreamReader streamRead = new StreamReader(request.EndGetResponse(result).GetResponseStream()))
                     {
                         string line = streamRead.ReadLine();
-                        while (line != null)
+                        while (line != null && request == _httpWebRequest)
                         {
                             processLine(line);
                             line = streamRead.ReadLine();
@@ -402,7 +403,7 @@ namespace EasyIoTCloud.Data
                 }
                 catch (WebException) { }
             }
-            if (_running)
+            if (_running && request == _httpWebRequest)
             {
                 _source = new CancellationTokenSource();
                 var task1 = Task.Run(async () =>
