@@ -272,4 +272,15 @@ public class Jobs
         Phone.Shown<LoginPage>();
         Assert.Equal("", AppSettings.Instance.InstanceId);
     }
+
+    [Fact]
+    public void Job17_SignInWithNoServerAnsweringFails()
+    {
+        var login = Phone.Shown<LoginPage>();
+        AppSettings.Instance.Schema = "https";
+        Type(login, "homeowner", "secret1");
+        Tap(login);
+        Phone.WaitFor(() => Message(login) == "Login failed" ? "" : null);
+        AppSettings.Instance.Schema = "http";
+    }
 }
