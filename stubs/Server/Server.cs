@@ -67,17 +67,7 @@ public static class CloudServer
         while (true)
         {
             var context = listener.GetContext();
-            new Thread(() =>
-            {
-                try
-                {
-                    Handle(context);
-                }
-                catch (Exception)
-                {
-                    context.Response.Abort();
-                }
-            }) { IsBackground = true }.Start();
+            new Thread(() => Handle(context)) { IsBackground = true }.Start();
         }
     }
 
