@@ -75,8 +75,6 @@ static class Phone
 
     public static T Shown<T>() where T : Page => WaitFor(() => Shown() as T);
 
-    public static T[] All<T>(Element element) => Ui(() => element.Descendants().OfType<T>().ToArray());
-
     // Another client of the server: the account in the server's data file.
     static readonly HttpClient Client = new HttpClient { DefaultRequestHeaders = { { "x-token",
         Convert.ToBase64String(Encoding.UTF8.GetBytes("homeowner:secret1")) } } };
