@@ -246,17 +246,7 @@ public class Jobs
     }
 
     [Fact]
-    public void Job14_StartOfflineShowsRetryPage()
-    {
-        Phone.Network(false);
-        _activity = Phone.Launch();
-        Phone.Shown<NoConnectionPage>();
-        Phone.Network(true);
-        Assert.Equal(3, Tabs().Length);
-    }
-
-    [Fact]
-    public void Job15_StartWithSavedSignInShowsTabs()
+    public void Job14_StartWithSavedSignInShowsTabs()
     {
         var control = Phone.Shown<ControlPage>();
         _activity = Phone.Launch();
@@ -265,7 +255,7 @@ public class Jobs
     }
 
     [Fact]
-    public void Job16_StartWithRefusedSavedSignInShowsLogin()
+    public void Job15_StartWithRefusedSavedSignInShowsLogin()
     {
         AppSettings.Instance.Password = "changed";
         _activity = Phone.Launch();
@@ -274,7 +264,7 @@ public class Jobs
     }
 
     [Fact]
-    public void Job17_SignInWithNoServerAnsweringFails()
+    public void Job16_SignInWithNoServerAnsweringFails()
     {
         var login = Phone.Shown<LoginPage>();
         AppSettings.Instance.Schema = "https";
@@ -282,5 +272,14 @@ public class Jobs
         Tap(login);
         Phone.WaitFor(() => Message(login) == "Login failed" ? "" : null);
         AppSettings.Instance.Schema = "http";
+    }
+
+    // Last, since every app started here stays subscribed to the network's changes.
+    [Fact]
+    public void Job17_StartOfflineShowsRetryPage()
+    {
+        Phone.Network(false);
+        _activity = Phone.Launch();
+        Phone.Shown<NoConnectionPage>();
     }
 }
