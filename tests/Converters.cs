@@ -1,4 +1,5 @@
 // The rules by which a cell turns a module's parameters into its status text, icon and lines.
+using System.Globalization;
 using System.Linq;
 using EasyIoTCloud.CustomCells;
 using EasyIoTCloud.ViewModel;
@@ -39,6 +40,22 @@ public class Converters
     {
         var module = Module(type, parameters);
         Assert.Equal(module.GetBasePicUrl() + icon, new ImageValueConverter().Convert(module, null, null, null));
+    }
+
+    [Fact]
+    public void SliderValueIsReadWithADotInAnyLocale()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Assert.Equal(25.5, new DoublePropertyValueConverter().Convert(
+                Module("MT_ANALOG_OUTPUT", "Sensor.Parameter1=25.5"), null, "Sensor.Parameter1", null));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]

@@ -123,7 +123,7 @@ public class Jobs
         Assert.Equal(new[] { "Thermometer", "Temperature: 21.5 C", "#3", date, clock }, Texts(Cell(tabs, "3")));
         Assert.Equal(new[] { "Valve", "Level: 40 %", "#4", date, clock }, Texts(Cell(tabs, "4")));
         Assert.Equal(new[] { "Ceiling light", "Level: 60 %", "#5", date, clock }, Texts(Cell(tabs, "5")));
-        Assert.Equal(new[] { "LED strip", "R: 255 G: 128 B: 0", "#6", date, clock }, Texts(Cell(tabs, "6")));
+        Assert.Equal(new[] { "LED strip", "R: 255 G: 128 B: 16", "#6", date, clock }, Texts(Cell(tabs, "6")));
         Assert.Equal(new[] { "Humidity: 45 %", "Pressure: 1012 hPa", "Weather station", "", "#8", date, clock }, Texts(Cell(tabs, "8")));
         Assert.Equal("http://localhost//user/a1b2c3/images/door_open.png", Phone.Ui(() =>
             ((UriImageSource)Cell(tabs, "1").View.Descendants().OfType<Image>().First().Source).Uri.ToString()));

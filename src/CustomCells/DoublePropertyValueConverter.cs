@@ -16,7 +16,7 @@ namespace EasyIoTCloud.CustomCells
             {
                 if (param.Name.Equals(parameter))
                 {
-                    double.TryParse(param.Value, out val);
+                    double.TryParse(param.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val);
                     break;
                 }
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Reactive.Linq;
 using System.Threading;
 using EasyIoTCloud.Pages;
@@ -184,7 +185,7 @@ namespace EasyIoTCloud.CustomCells {
                 double dStep = 1;
                 foreach (ParameterViewModel pView in moduleView.Parameters) {
                     if (pView.Name.Equals("Settings.SliderStep")) {
-                        double.TryParse(pView.Value, out dStep);
+                        double.TryParse(pView.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dStep);
                         break;
                     }
                 }
@@ -228,27 +229,24 @@ namespace EasyIoTCloud.CustomCells {
                 double dStep = 1;
                 foreach (ParameterViewModel pView in moduleView.Parameters) {
                     if (pView.Name.Equals("Settings.SliderStep")) {
-                        double.TryParse(pView.Value, out dStep);
+                        double.TryParse(pView.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dStep);
                         continue;
                     }
                     
                     if (pView.Name.Equals("Settings.SliderMinValue")) {
-                        double.TryParse(pView.Value, out dMin);
+                        double.TryParse(pView.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dMin);
                         continue;
                     }
 
                     if (pView.Name.Equals("Settings.SliderMaxValue")) {
-                        double.TryParse(pView.Value, out dMax);
+                        double.TryParse(pView.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dMax);
                         continue;
                     }
                 }
                 if (dStep == 0)
                     dStep = 1;
 
-                _sliderAo1 = new Slider() {
-                    Minimum = dMin,
-                    Maximum = dMax
-                };
+                _sliderAo1 = new Slider(dMin, dMax, dMin);
                 cellWrapper.Children.Add(_sliderAo1);
                 _sliderAo1.SetBinding(Slider.ValueProperty, new Binding("Self", BindingMode.Default, new DoublePropertyValueConverter(), "Sensor.Parameter1"));
                 var cp1 = Observable.FromEventPattern<ValueChangedEventArgs>(_sliderAo1, "ValueChanged");
@@ -288,27 +286,24 @@ namespace EasyIoTCloud.CustomCells {
                 double dStep = 1;
                 foreach (ParameterViewModel pView in moduleView.Parameters) {
                     if (pView.Name.Equals("Settings.SliderStep")) {
-                        double.TryParse(pView.Value, out dStep);
+                        double.TryParse(pView.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dStep);
                         continue;
                     }
 
                     if (pView.Name.Equals("Settings.SliderMinValue")) {
-                        double.TryParse(pView.Value, out dMin);
+                        double.TryParse(pView.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dMin);
                         continue;
                     }
 
                     if (pView.Name.Equals("Settings.SliderMaxValue")) {
-                        double.TryParse(pView.Value, out dMax);
+                        double.TryParse(pView.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dMax);
                         continue;
                     }
                 }
                 if (dStep == 0)
                     dStep = 1;
 
-                _sliderAo1 = new Slider() {
-                    Minimum = dMin,
-                    Maximum = dMax
-                };
+                _sliderAo1 = new Slider(dMin, dMax, dMin);
                 cellWrapper.Children.Add(_sliderAo1);
                 _sliderAo1.SetBinding(Slider.ValueProperty, new Binding("Self", BindingMode.Default, new DoublePropertyValueConverter(), "Sensor.Parameter1"));
                 var cp1 = Observable.FromEventPattern<ValueChangedEventArgs>(_sliderAo1, "ValueChanged");
@@ -318,10 +313,7 @@ namespace EasyIoTCloud.CustomCells {
                 ndig1.ObserveOn(SynchronizationContext.Current)
                     .Subscribe(SliderAo1_ValueChanged);
 
-                _sliderAo2 = new Slider() {
-                    Minimum = dMin,
-                    Maximum = dMax
-                };
+                _sliderAo2 = new Slider(dMin, dMax, dMin);
                 cellWrapper.Children.Add(_sliderAo2);
                 _sliderAo2.SetBinding(Slider.ValueProperty, new Binding("Self", BindingMode.Default, new DoublePropertyValueConverter(), "Sensor.Parameter2"));
                 var cp2 = Observable.FromEventPattern<ValueChangedEventArgs>(_sliderAo2, "ValueChanged");
@@ -331,10 +323,7 @@ namespace EasyIoTCloud.CustomCells {
                 ndig2.ObserveOn(SynchronizationContext.Current)
                     .Subscribe(SliderAo2_ValueChanged);
 
-                _sliderAo3 = new Slider() {
-                    Minimum = dMin,
-                    Maximum = dMax
-                };
+                _sliderAo3 = new Slider(dMin, dMax, dMin);
                 cellWrapper.Children.Add(_sliderAo3);
                 _sliderAo3.SetBinding(Slider.ValueProperty, new Binding("Self", BindingMode.Default, new DoublePropertyValueConverter(), "Sensor.Parameter3"));
                 var cp3 = Observable.FromEventPattern<ValueChangedEventArgs>(_sliderAo3, "ValueChanged");
@@ -406,7 +395,7 @@ namespace EasyIoTCloud.CustomCells {
 
             foreach (ParameterViewModel pView in _moduleView.Parameters) {
                 if (pView.Name.Equals("Settings.SliderStep")) {
-                    double.TryParse(pView.Value, out dStep);
+                    double.TryParse(pView.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dStep);
                     break;
                 }
             }
@@ -419,7 +408,7 @@ namespace EasyIoTCloud.CustomCells {
                     if (pView.Name.Equals("Sensor.Parameter1")) {
                         if (pView.DisableEvents)
                             break;
-                        EasyIoTCloud.Data.WsHelper.Instance.ControlLevel(pView.Id, _sliderAo1.Value.ToString());
+                        EasyIoTCloud.Data.WsHelper.Instance.ControlLevel(pView.Id, _sliderAo1.Value.ToString(CultureInfo.InvariantCulture));
                         break;
                     }
                 }
@@ -431,7 +420,7 @@ namespace EasyIoTCloud.CustomCells {
 
             foreach (ParameterViewModel pView in _moduleView.Parameters) {
                 if (pView.Name.Equals("Settings.SliderStep")) {
-                    double.TryParse(pView.Value, out dStep);
+                    double.TryParse(pView.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dStep);
                     break;
                 }
             }
@@ -444,7 +433,7 @@ namespace EasyIoTCloud.CustomCells {
                     if (pView.Name.Equals("Sensor.Parameter2")) {
                         if (pView.DisableEvents)
                             break;
-                        EasyIoTCloud.Data.WsHelper.Instance.ControlLevel(pView.Id, _sliderAo2.Value.ToString());
+                        EasyIoTCloud.Data.WsHelper.Instance.ControlLevel(pView.Id, _sliderAo2.Value.ToString(CultureInfo.InvariantCulture));
                         break;
                     }
                 }
@@ -456,7 +445,7 @@ namespace EasyIoTCloud.CustomCells {
 
             foreach (ParameterViewModel pView in _moduleView.Parameters) {
                 if (pView.Name.Equals("Settings.SliderStep")) {
-                    double.TryParse(pView.Value, out dStep);
+                    double.TryParse(pView.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dStep);
                     break;
                 }
             }
@@ -469,7 +458,7 @@ namespace EasyIoTCloud.CustomCells {
                     if (pView.Name.Equals("Sensor.Parameter3")) {
                         if (pView.DisableEvents)
                             break;
-                        EasyIoTCloud.Data.WsHelper.Instance.ControlLevel(pView.Id, _sliderAo3.Value.ToString());
+                        EasyIoTCloud.Data.WsHelper.Instance.ControlLevel(pView.Id, _sliderAo3.Value.ToString(CultureInfo.InvariantCulture));
                         break;
                     }
                 }
