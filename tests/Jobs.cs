@@ -212,6 +212,7 @@ public class Jobs
     {
         var tabs = Tabs();
         Settled(tabs);
+        Phone.DropConnections();
         foreach (var (module, parameter, value, status) in new[]
         {
             ("2", "201", "0", "OFF"), ("2", "201", "1", "ON"), ("4", "401", "25", "Level: 25 %"), ("3", "301", "19", "Temperature: 19 C"),
@@ -222,6 +223,8 @@ public class Jobs
             Phone.WaitFor(() => Texts(Cell(tabs, module))[1] == status ? "" : null);
             Assert.Equal(DateTime.Parse(sent.Split(' ')[1]).ToLocalTime().ToString("HH:mm:ss"), Texts(Cell(tabs, module))[4]);
         }
+        Phone.SetOnServer("801", "no data");
+        Phone.WaitFor(() => Texts(Cell(tabs, "8"))[0] == "Humidity: no data %" ? "" : null);
         Assert.True(Phone.Ui(() => All<Switch>(Cell(tabs, "2"))[0].IsToggled));
         Assert.Equal(25, Phone.Ui(() => All<Slider>(Cell(tabs, "4"))[0].Value));
         var last = Phone.OnServer("401");
@@ -271,6 +274,14 @@ public class Jobs
         Type(login, "homeowner", "secret1");
         Tap(login);
         Phone.WaitFor(() => Message(login) == "Login failed" ? "" : null);
+        AppSettings.Instance.Schema = "http";
+        // The server stops answering between the sign-in and the group list: the tabs open all the same.
+        WsHelper.LoginEventHandler unreachable = (sender, e) => AppSettings.Instance.Schema = "https";
+        WsHelper.Instance.LoginEvent += unreachable;
+        Type(login, "homeowner", "secret1");
+        Tap(login);
+        Phone.Shown<ControlPage>();
+        WsHelper.Instance.LoginEvent -= unreachable;
         AppSettings.Instance.Schema = "http";
     }
 

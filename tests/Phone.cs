@@ -89,6 +89,9 @@ static class Phone
             .Where(p => p.GetProperty("Id").GetString() == parameterId)
             .Select(p => p.GetProperty("Value").GetString() + " " + p.GetProperty("Timestamp").GetDateTime().ToString("O")).Single();
 
+    // The connections to the server break, as when a mobile network drops them.
+    public static void DropConnections() => Process.Start("ss", new[] { "-K", "( dport = :80 )" }).WaitForExit();
+
     public static void Network(bool up) => Process.Start("sh", new[] { "-c", up
         ? "ip link add veth0 type veth peer name veth1 && ip link set veth0 up && ip link set veth1 up"
         : "ip link del veth0" }).WaitForExit();

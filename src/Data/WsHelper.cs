@@ -92,14 +92,23 @@ namespace EasyIoTCloud.Data
             {
                 try
                 {
-                    StreamReader streamRead = new StreamReader(request.EndGetResponse(result).GetResponseStream());
-                    string resultString = streamRead.ReadToEnd();
+                    string resultString;
+                    using (StreamReader streamRead = new StreamReader(request.EndGetResponse(result).GetResponseStream()))
+                    {
+                        resultString = streamRead.ReadToEnd();
+                    }
 
                     _groupsInt = JsonConvert.DeserializeObject<GroupList>(resultString).Groups;
 
                     readModules();
                 }
-                catch (WebException) { }
+                catch (Exception)
+                {
+                    if (GroupsAndModulesLoadEvent != null)
+                    {
+                        GroupsAndModulesLoadEvent(this);
+                    }
+                }
             }
         }
 
@@ -117,8 +126,11 @@ namespace EasyIoTCloud.Data
             {
                 try
                 {
-                    StreamReader streamRead = new StreamReader(request.EndGetResponse(result).GetResponseStream());
-                    string resultString = streamRead.ReadToEnd();
+                    string resultString;
+                    using (StreamReader streamRead = new StreamReader(request.EndGetResponse(result).GetResponseStream()))
+                    {
+                        resultString = streamRead.ReadToEnd();
+                    }
 
                     _modulesInt = JsonConvert.DeserializeObject<ModuleList>(resultString).Modules;
 
@@ -177,7 +189,13 @@ namespace EasyIoTCloud.Data
                         GroupsAndModulesLoadEvent(this);
                     }
                 }
-                catch (WebException) { }
+                catch (Exception)
+                {
+                    if (GroupsAndModulesLoadEvent != null)
+                    {
+                        GroupsAndModulesLoadEvent(this);
+                    }
+                }
             }
         }
 
@@ -231,8 +249,10 @@ namespace EasyIoTCloud.Data
             try
             {
                 HttpWebRequest request = (HttpWebRequest)result.AsyncState;
-                StreamReader streamRead = new StreamReader(request.EndGetResponse(result).GetResponseStream());
-                authItem = JsonConvert.DeserializeObject<AuthItem>(streamRead.ReadToEnd()) ?? authItem;
+                using (StreamReader streamRead = new StreamReader(request.EndGetResponse(result).GetResponseStream()))
+                {
+                    authItem = JsonConvert.DeserializeObject<AuthItem>(streamRead.ReadToEnd()) ?? authItem;
+                }
             }
             catch (Exception) { }
             if (LoginEvent != null)
@@ -293,8 +313,10 @@ namespace EasyIoTCloud.Data
             try
             {
                 HttpWebRequest request = (HttpWebRequest)result.AsyncState;
-                StreamReader streamRead = new StreamReader(request.EndGetResponse(result).GetResponseStream());
-                response = JsonConvert.DeserializeObject<SimpleResponse>(streamRead.ReadToEnd()) ?? response;
+                using (StreamReader streamRead = new StreamReader(request.EndGetResponse(result).GetResponseStream()))
+                {
+                    response = JsonConvert.DeserializeObject<SimpleResponse>(streamRead.ReadToEnd()) ?? response;
+                }
             }
             catch (Exception) { }
             if (RegisterEvent != null)
@@ -318,13 +340,17 @@ namespace EasyIoTCloud.Data
 
         private void controlLevelGetRequestStreamCallback(IAsyncResult callbackResult)
         {
-            HttpWebRequest request = (HttpWebRequest)callbackResult.AsyncState;
-            Stream postStream = request.EndGetRequestStream(callbackResult);
-            string postValue = "";
-            byte[] byteArray = Encoding.UTF8.GetBytes(postValue);
-            postStream.Write(byteArray, 0, byteArray.Length);
-            postStream.Dispose();
-            request.BeginGetResponse(new AsyncCallback(getControlLevelCallback), request);
+            try
+            {
+                HttpWebRequest request = (HttpWebRequest)callbackResult.AsyncState;
+                Stream postStream = request.EndGetRequestStream(callbackResult);
+                string postValue = "";
+                byte[] byteArray = Encoding.UTF8.GetBytes(postValue);
+                postStream.Write(byteArray, 0, byteArray.Length);
+                postStream.Dispose();
+                request.BeginGetResponse(new AsyncCallback(getControlLevelCallback), request);
+            }
+            catch (Exception) { }
         }
 
         private void getControlLevelCallback(IAsyncResult result)
@@ -334,11 +360,12 @@ namespace EasyIoTCloud.Data
             {
                 try
                 {
-                    StreamReader streamRead = new StreamReader(request.EndGetResponse(result).GetResponseStream());
-                    string resultString = streamRead.ReadToEnd();
-
+                    using (StreamReader streamRead = new StreamReader(request.EndGetResponse(result).GetResponseStream()))
+                    {
+                        string resultString = streamRead.ReadToEnd();
+                    }
                 }
-                catch (WebException) { }
+                catch (Exception) { }
             }
         }
 
@@ -401,7 +428,7 @@ namespace EasyIoTCloud.Data
                     }
 
                 }
-                catch (WebException) { }
+                catch (Exception) { }
             }
             if (_running && request == _httpWebRequest)
             {
@@ -434,7 +461,7 @@ namespace EasyIoTCloud.Data
                 {
                     string field = line.Substring(0, colonPosition);
                     string value = line.Substring(colonPosition + 1);
-                    value = value.Replace(" ", "");
+                    value = value.StartsWith(" ") ? value.Substring(1) : value;
                     processField(field, value);
                     return;
                 }
@@ -536,30 +563,34 @@ namespace EasyIoTCloud.Data
             {
                 Task.Run(async () =>
                 {
-                    foreach (TabViewModel tab in ControlPageViewModel.Instance.Tabs)
+                    try
                     {
-                        foreach (ModuleViewModel module in tab.Modules)
+                        foreach (TabViewModel tab in ControlPageViewModel.Instance.Tabs)
                         {
-                            if (module.ModuleType.Equals("MT_IMAGE"))
+                            foreach (ModuleViewModel module in tab.Modules)
                             {
-                                int interval = 1;
-                                foreach (ParameterViewModel param in module.Parameters)
+                                if (module.ModuleType.Equals("MT_IMAGE"))
                                 {
-                                    if (param.Name.Equals("Settings.RefreshInterval"))
+                                    int interval = 1;
+                                    foreach (ParameterViewModel param in module.Parameters)
                                     {
-                                        int.TryParse(param.Value, out interval);
-                                        break;
+                                        if (param.Name.Equals("Settings.RefreshInterval"))
+                                        {
+                                            int.TryParse(param.Value, out interval);
+                                            break;
+                                        }
                                     }
-                                }
 
-                                if (module.LastImageRefresh.AddSeconds(interval) < DateTime.UtcNow)
-                                {
-                                    module.Self = module;
-                                    module.LastImageRefresh = DateTime.UtcNow;
+                                    if (module.LastImageRefresh.AddSeconds(interval) < DateTime.UtcNow)
+                                    {
+                                        module.Self = module;
+                                        module.LastImageRefresh = DateTime.UtcNow;
+                                    }
                                 }
                             }
                         }
                     }
+                    catch (Exception) { }
                     await Task.Delay(TimeSpan.FromSeconds(1), _source1.Token);
                     if (_running)
                     {

@@ -90,7 +90,7 @@ public static class CloudServer
         else if (path == "/Api/Control/Module/List")
             answer = new { account.Modules };
         else if (setValue.Success)
-            answer = SetValue(account, setValue.Groups[1].Value, setValue.Groups[2].Value);
+            answer = SetValue(account, setValue.Groups[1].Value, Uri.UnescapeDataString(setValue.Groups[2].Value));
         else if (path == "/Api/Realtime/EventStream")
         {
             long.TryParse(request.QueryString["lastEventId"], out var lastEventId);
