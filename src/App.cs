@@ -1,6 +1,6 @@
 /*
  * Starts the app and routes it between the retry page, the sign-in page and the device tabs.
- * OnStart, OnResume and a return to online all call openControl. openControl installs a fresh
+ * Online, OnStart and OnResume call openControl, as does a return to online. openControl installs a fresh
  * MainPage, then either signs in with saved settings or opens the login page. A successful sign-in
  * stores the instance id, marks setup finished and requests groups and modules; when they load,
  * MainPage shows the control tabs. Each handler unsubscribes itself when it fires, so every Login
@@ -169,8 +169,13 @@ namespace EasyIoTCloud
 
 		protected override void OnResume ()
 		{
-			// Resuming always re-runs the full sign-in path, because OnSleep stopped WsHelper.
-			openControl ();
+			// Resuming re-runs the full sign-in path, because OnSleep stopped WsHelper; offline it
+			// shows NoConnectionPage, as OnStart does.
+			if (CrossConnectivity.Current.IsConnected) {
+				openControl ();
+			}else{
+				MainPage = new NoConnectionPage();
+			}
 		}
 	}
 }

@@ -86,6 +86,14 @@ namespace EasyIoTCloud.Pages
                 WsHelper.Instance.GroupsAndModulesLoadEvent += Instance_GroupsAndModulesLoadEvent;
                 WsHelper.Instance.ReadGroupsAndModules();
             }
+            else
+            {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    messageLabel.Text = "Login failed";
+                    signUp.IsEnabled = true;
+                });
+            }
         }
 
         private void Instance_GroupsAndModulesLoadEvent(object sender)
