@@ -92,11 +92,7 @@ namespace EasyIoTCloud.Data
             {
                 try
                 {
-                    string resultString;
-                    using (StreamReader streamRead = new StreamReader(request.EndGetResponse(result).GetResponseStream()))
-                    {
-                        resultString = streamRead.ReadToEnd();
-                    }
+                    string resultString = readResponse(result);
 
                     _groupsInt = JsonConvert.DeserializeObject<GroupList>(resultString).Groups;
 
@@ -126,11 +122,7 @@ namespace EasyIoTCloud.Data
             {
                 try
                 {
-                    string resultString;
-                    using (StreamReader streamRead = new StreamReader(request.EndGetResponse(result).GetResponseStream()))
-                    {
-                        resultString = streamRead.ReadToEnd();
-                    }
+                    string resultString = readResponse(result);
 
                     _modulesInt = JsonConvert.DeserializeObject<ModuleList>(resultString).Modules;
 
@@ -184,17 +176,11 @@ namespace EasyIoTCloud.Data
                         ControlPageViewModel.Instance.Tabs.Add(tab);
                     }
                     Start();
-                    if (GroupsAndModulesLoadEvent != null)
-                    {
-                        GroupsAndModulesLoadEvent(this);
-                    }
                 }
-                catch (Exception)
+                catch (Exception) { }
+                if (GroupsAndModulesLoadEvent != null)
                 {
-                    if (GroupsAndModulesLoadEvent != null)
-                    {
-                        GroupsAndModulesLoadEvent(this);
-                    }
+                    GroupsAndModulesLoadEvent(this);
                 }
             }
         }
@@ -209,6 +195,15 @@ namespace EasyIoTCloud.Data
             uri.Host = AppSettings.Instance.Hostname;
             uri.Scheme = AppSettings.Instance.Schema;
             return uri.ToString();
+        }
+
+        private string readResponse(IAsyncResult result)
+        {
+            HttpWebRequest request = (HttpWebRequest)result.AsyncState;
+            using (StreamReader streamRead = new StreamReader(request.EndGetResponse(result).GetResponseStream()))
+            {
+                return streamRead.ReadToEnd();
+            }
         }
 
         public void Login()
@@ -248,11 +243,7 @@ namespace EasyIoTCloud.Data
             AuthItem authItem = new AuthItem();
             try
             {
-                HttpWebRequest request = (HttpWebRequest)result.AsyncState;
-                using (StreamReader streamRead = new StreamReader(request.EndGetResponse(result).GetResponseStream()))
-                {
-                    authItem = JsonConvert.DeserializeObject<AuthItem>(streamRead.ReadToEnd()) ?? authItem;
-                }
+                authItem = JsonConvert.DeserializeObject<AuthItem>(readResponse(result)) ?? authItem;
             }
             catch (Exception) { }
             if (LoginEvent != null)
@@ -312,11 +303,7 @@ namespace EasyIoTCloud.Data
             SimpleResponse response = new SimpleResponse();
             try
             {
-                HttpWebRequest request = (HttpWebRequest)result.AsyncState;
-                using (StreamReader streamRead = new StreamReader(request.EndGetResponse(result).GetResponseStream()))
-                {
-                    response = JsonConvert.DeserializeObject<SimpleResponse>(streamRead.ReadToEnd()) ?? response;
-                }
+                response = JsonConvert.DeserializeObject<SimpleResponse>(readResponse(result)) ?? response;
             }
             catch (Exception) { }
             if (RegisterEvent != null)
@@ -360,10 +347,8 @@ namespace EasyIoTCloud.Data
             {
                 try
                 {
-                    using (StreamReader streamRead = new StreamReader(request.EndGetResponse(result).GetResponseStream()))
-                    {
-                        string resultString = streamRead.ReadToEnd();
-                    }
+                    string resultString = readResponse(result);
+
                 }
                 catch (Exception) { }
             }
