@@ -46,9 +46,9 @@ namespace EasyIoTCloud.Data
 
         private bool _running;
 
-        private CancellationTokenSource _source;
+        private CancellationTokenSource _reconnectSource;
 
-        private CancellationTokenSource _source1;
+        private CancellationTokenSource _imgRefreshSource;
 
         #endregion
 
@@ -71,7 +71,7 @@ namespace EasyIoTCloud.Data
 
         public event RegisterEventHandler RegisterEvent;
 
-        public event GroupsAndModulesLoadEventHadler GroupsAndModulesLoadEvent;
+        public event GroupsAndModulesLoadEventHandler GroupsAndModulesLoadEvent;
 
         #endregion
 
@@ -226,7 +226,7 @@ namespace EasyIoTCloud.Data
                 byte[] byteArray = Encoding.UTF8.GetBytes(postValue);
                 postStream.Write(byteArray, 0, byteArray.Length);
                 postStream.Dispose();
-                request.BeginGetResponse(new AsyncCallback(loginGetResponsetStreamCallback), request);
+                request.BeginGetResponse(new AsyncCallback(loginGetResponseStreamCallback), request);
             }
             catch (Exception)
             {
@@ -238,7 +238,7 @@ namespace EasyIoTCloud.Data
             }
         }
 
-        private void loginGetResponsetStreamCallback(IAsyncResult result)
+        private void loginGetResponseStreamCallback(IAsyncResult result)
         {
             AuthItem authItem = new AuthItem();
             try
@@ -252,7 +252,7 @@ namespace EasyIoTCloud.Data
             }
         }
 
-        public void SignIn(string username, string password, string email)
+        public void Register(string username, string password, string email)
         {
             regEmail = email;
             regPassword = password;
@@ -287,7 +287,7 @@ namespace EasyIoTCloud.Data
                 byte[] byteArray = Encoding.UTF8.GetBytes(postValue);
                 postStream.Write(byteArray, 0, byteArray.Length);
                 postStream.Dispose();
-                request.BeginGetResponse(new AsyncCallback(registerGetResponsetStreamCallback), request);
+                request.BeginGetResponse(new AsyncCallback(registerGetResponseStreamCallback), request);
             }
             catch (Exception)
             {
@@ -298,7 +298,7 @@ namespace EasyIoTCloud.Data
             }
         }
 
-        private void registerGetResponsetStreamCallback(IAsyncResult result)
+        private void registerGetResponseStreamCallback(IAsyncResult result)
         {
             SimpleResponse response = new SimpleResponse();
             try
@@ -361,22 +361,22 @@ namespace EasyIoTCloud.Data
         public void Start()
         {
             _running = true;
-            _source = new CancellationTokenSource();
-            _source1 = new CancellationTokenSource();
-            exacutonTask();
+            _reconnectSource = new CancellationTokenSource();
+            _imgRefreshSource = new CancellationTokenSource();
+            eventStreamTask();
             imgRefreshTask();
         }
 
         public void Stop()
         {
             _running = false;
-            if (_source != null)
+            if (_reconnectSource != null)
             {
-                _source.Cancel();
+                _reconnectSource.Cancel();
             }
-            if (_source1 != null)
+            if (_imgRefreshSource != null)
             {
-                _source1.Cancel();
+                _imgRefreshSource.Cancel();
             }
             if (_httpWebRequest != null)
             {
@@ -386,7 +386,7 @@ namespace EasyIoTCloud.Data
 
         }
 
-        private void exacutonTask()
+        private void eventStreamTask()
         {
             string token = Convert.ToBase64String(Encoding.UTF8.GetBytes(AppSettings.Instance.Username + ":" + AppSettings.Instance.Password));
 
@@ -417,13 +417,13 @@ namespace EasyIoTCloud.Data
             }
             if (_running && request == _httpWebRequest)
             {
-                _source = new CancellationTokenSource();
+                _reconnectSource = new CancellationTokenSource();
                 var task1 = Task.Run(async () =>
                 {
-                    await Task.Delay(TimeSpan.FromMilliseconds(_reconnectTime), _source.Token);
+                    await Task.Delay(TimeSpan.FromMilliseconds(_reconnectTime), _reconnectSource.Token);
                     if (_running)
                     {
-                        exacutonTask();
+                        eventStreamTask();
                     }
                 });
             }
@@ -504,10 +504,10 @@ namespace EasyIoTCloud.Data
 
             try
             {
-                EventItem eventIem = JsonConvert.DeserializeObject<EventItem>(data);
-                if (eventIem != null)
+                EventItem eventItem = JsonConvert.DeserializeObject<EventItem>(data);
+                if (eventItem != null)
                 {
-                    if (!eventIem.Property.Equals(""))
+                    if (!eventItem.Property.Equals(""))
                     {
                         foreach (TabViewModel tab in ControlPageViewModel.Instance.Tabs)
                         {
@@ -515,11 +515,11 @@ namespace EasyIoTCloud.Data
                             {
                                 foreach (ParameterViewModel param in module.Parameters)
                                 {
-                                    if (param.Id.Equals(eventIem.Property))
+                                    if (param.Id.Equals(eventItem.Property))
                                     {
                                         param.DisableEvents = true;
-                                        param.Value = eventIem.Value;
-                                        param.Timestamp = Convert.ToDateTime(eventIem.Timestamp).ToLocalTime();
+                                        param.Value = eventItem.Value;
+                                        param.Timestamp = Convert.ToDateTime(eventItem.Timestamp).ToLocalTime();
                                         module.UpdateDateTime(param.Timestamp);
                                         Task.Run(async () =>
                                         {
@@ -576,7 +576,7 @@ namespace EasyIoTCloud.Data
                         }
                     }
                     catch (Exception) { }
-                    await Task.Delay(TimeSpan.FromSeconds(1), _source1.Token);
+                    await Task.Delay(TimeSpan.FromSeconds(1), _imgRefreshSource.Token);
                     if (_running)
                     {
                         imgRefreshTask();
@@ -617,6 +617,6 @@ namespace EasyIoTCloud.Data
 
         public delegate void RegisterEventHandler(object sender, SimpleResponse e);
 
-        public delegate void GroupsAndModulesLoadEventHadler(object sender);
+        public delegate void GroupsAndModulesLoadEventHandler(object sender);
     }
 }

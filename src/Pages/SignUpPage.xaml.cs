@@ -51,7 +51,7 @@ namespace EasyIoTCloud.Pages
             messageLabel.Text = "";
             signUp.IsEnabled = false;
             WsHelper.Instance.RegisterEvent += Instance_RegisterEvent;
-            WsHelper.Instance.SignIn(usernameEntry.Text, passwordEntry.Text, emailEntry.Text);
+            WsHelper.Instance.Register(usernameEntry.Text, passwordEntry.Text, emailEntry.Text);
         }
 
         private void Instance_RegisterEvent(object sender, SimpleResponse e)
