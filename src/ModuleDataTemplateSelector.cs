@@ -13,16 +13,16 @@ namespace EasyIoTCloud
 	{
 		protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
 		{
-			var messageVm = item as ModuleViewModel;
-			if (messageVm == null)
+			var moduleVm = item as ModuleViewModel;
+			if (moduleVm == null)
 			{
 				return null;
 			}
-			if (messageVm.ModuleTemplate != null)
-				return messageVm.ModuleTemplate;
+			if (moduleVm.ModuleTemplate != null)
+				return moduleVm.ModuleTemplate;
 			// Load the template
-			messageVm.ModuleTemplate = new DataTemplate(() => new ListItemCS(messageVm));
-			return messageVm.ModuleTemplate;
+			moduleVm.ModuleTemplate = new DataTemplate(() => new ListItemCS(moduleVm));
+			return moduleVm.ModuleTemplate;
 		}
 	}
 }

@@ -36,20 +36,20 @@ namespace EasyIoTCloud.Data
 
         public string Username
         {
-            get { return AppSettingsPatform.GetValueOrDefault(SettingsUsernameKey, SettingsUsernameDefault); }
-            set { AppSettingsPatform.AddOrUpdateValue(SettingsUsernameKey, value); }
+            get { return AppSettingsPlatform.GetValueOrDefault(SettingsUsernameKey, SettingsUsernameDefault); }
+            set { AppSettingsPlatform.AddOrUpdateValue(SettingsUsernameKey, value); }
         }
 
         public string Password
         {
-            get { return AppSettingsPatform.GetValueOrDefault(SettingsPasswordKey, SettingsPasswordDefault); }
-            set { AppSettingsPatform.AddOrUpdateValue(SettingsPasswordKey, value); }
+            get { return AppSettingsPlatform.GetValueOrDefault(SettingsPasswordKey, SettingsPasswordDefault); }
+            set { AppSettingsPlatform.AddOrUpdateValue(SettingsPasswordKey, value); }
         }
 
         public bool SetupFinished
         {
-            get { return AppSettingsPatform.GetValueOrDefault(SettingsSetupfinishedKey, SettingsSetupfinishedDefault); }
-            set { AppSettingsPatform.AddOrUpdateValue(SettingsSetupfinishedKey, value); }
+            get { return AppSettingsPlatform.GetValueOrDefault(SettingsSetupfinishedKey, SettingsSetupfinishedDefault); }
+            set { AppSettingsPlatform.AddOrUpdateValue(SettingsSetupfinishedKey, value); }
         }
 
         public static AppSettings Instance
@@ -71,7 +71,7 @@ namespace EasyIoTCloud.Data
             }
         }
 
-        private static ISettings AppSettingsPatform
+        private static ISettings AppSettingsPlatform
         {
             get
             {

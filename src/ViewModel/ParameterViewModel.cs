@@ -20,8 +20,8 @@ namespace EasyIoTCloud.ViewModel
 		private string _unit;
 		public string Unit{ set{ _unit = value; RaisePropertyChanged ("Unit");}get{ return _unit;}}
 
-		private DateTime _timespamp;
-		public DateTime Timestamp{ set{ _timespamp = value; RaisePropertyChanged ("Timestamp");}get{ return _timespamp;}}
+		private DateTime _timestamp;
+		public DateTime Timestamp{ set{ _timestamp = value; RaisePropertyChanged ("Timestamp");}get{ return _timestamp;}}
 
 		private string _value;
 		public string Value{ set{ _value = value; RaisePropertyChanged ("Value");}get{ return _value;}}
