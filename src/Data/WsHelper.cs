@@ -222,8 +222,7 @@ namespace EasyIoTCloud.Data
                 string postData = JsonConvert.SerializeObject(new { email = AppSettings.Instance.Username ?? "", password = AppSettings.Instance.Password ?? "" });
                 HttpWebRequest request = (HttpWebRequest)callbackResult.AsyncState;
                 Stream postStream = request.EndGetRequestStream(callbackResult);
-                string postValue = postData;
-                byte[] byteArray = Encoding.UTF8.GetBytes(postValue);
+                byte[] byteArray = Encoding.UTF8.GetBytes(postData);
                 postStream.Write(byteArray, 0, byteArray.Length);
                 postStream.Dispose();
                 request.BeginGetResponse(new AsyncCallback(loginGetResponseStreamCallback), request);
@@ -283,8 +282,7 @@ namespace EasyIoTCloud.Data
                 });
                 HttpWebRequest request = (HttpWebRequest)callbackResult.AsyncState;
                 Stream postStream = request.EndGetRequestStream(callbackResult);
-                string postValue = postData;
-                byte[] byteArray = Encoding.UTF8.GetBytes(postValue);
+                byte[] byteArray = Encoding.UTF8.GetBytes(postData);
                 postStream.Write(byteArray, 0, byteArray.Length);
                 postStream.Dispose();
                 request.BeginGetResponse(new AsyncCallback(registerGetResponseStreamCallback), request);
@@ -347,7 +345,7 @@ namespace EasyIoTCloud.Data
             {
                 try
                 {
-                    string resultString = readResponse(result);
+                    readResponse(result);
 
                 }
                 catch (Exception) { }
@@ -418,7 +416,7 @@ namespace EasyIoTCloud.Data
             if (_running && request == _httpWebRequest)
             {
                 _reconnectSource = new CancellationTokenSource();
-                var task1 = Task.Run(async () =>
+                Task.Run(async () =>
                 {
                     await Task.Delay(TimeSpan.FromMilliseconds(_reconnectTime), _reconnectSource.Token);
                     if (_running)
