@@ -198,11 +198,11 @@ namespace EasyIoTCloud.CustomCells {
                 };
                 cellWrapper.Children.Add(_sliderAo1);
                 _sliderAo1.SetBinding(Slider.ValueProperty, new Binding("Self", BindingMode.Default, new DoublePropertyValueConverter(), "Sensor.Parameter1"));
-                var cp1 = Observable.FromEventPattern<ValueChangedEventArgs>(_sliderAo1, "ValueChanged");
-                var ndig1 = cp1
+                var valueChanges1 = Observable.FromEventPattern<ValueChangedEventArgs>(_sliderAo1, "ValueChanged");
+                var throttledValues1 = valueChanges1
                     .Select(eventPattern => eventPattern.EventArgs.NewValue)
                     .Throttle(TimeSpan.FromMilliseconds(150));
-                ndig1.ObserveOn(SynchronizationContext.Current)
+                throttledValues1.ObserveOn(SynchronizationContext.Current)
                     .Subscribe(SliderAo1_ValueChanged);
 
             } else
@@ -249,11 +249,11 @@ namespace EasyIoTCloud.CustomCells {
                 _sliderAo1 = new Slider(dMin, dMax, dMin);
                 cellWrapper.Children.Add(_sliderAo1);
                 _sliderAo1.SetBinding(Slider.ValueProperty, new Binding("Self", BindingMode.Default, new DoublePropertyValueConverter(), "Sensor.Parameter1"));
-                var cp1 = Observable.FromEventPattern<ValueChangedEventArgs>(_sliderAo1, "ValueChanged");
-                var ndig1 = cp1
+                var valueChanges1 = Observable.FromEventPattern<ValueChangedEventArgs>(_sliderAo1, "ValueChanged");
+                var throttledValues1 = valueChanges1
                     .Select(eventPattern => eventPattern.EventArgs.NewValue)
                     .Throttle(TimeSpan.FromMilliseconds(150));
-                ndig1.ObserveOn(SynchronizationContext.Current)
+                throttledValues1.ObserveOn(SynchronizationContext.Current)
                     .Subscribe(SliderAo1_ValueChanged);
                 
                 
@@ -306,31 +306,31 @@ namespace EasyIoTCloud.CustomCells {
                 _sliderAo1 = new Slider(dMin, dMax, dMin);
                 cellWrapper.Children.Add(_sliderAo1);
                 _sliderAo1.SetBinding(Slider.ValueProperty, new Binding("Self", BindingMode.Default, new DoublePropertyValueConverter(), "Sensor.Parameter1"));
-                var cp1 = Observable.FromEventPattern<ValueChangedEventArgs>(_sliderAo1, "ValueChanged");
-                var ndig1 = cp1
+                var valueChanges1 = Observable.FromEventPattern<ValueChangedEventArgs>(_sliderAo1, "ValueChanged");
+                var throttledValues1 = valueChanges1
                     .Select(eventPattern => eventPattern.EventArgs.NewValue)
                     .Throttle(TimeSpan.FromMilliseconds(150));
-                ndig1.ObserveOn(SynchronizationContext.Current)
+                throttledValues1.ObserveOn(SynchronizationContext.Current)
                     .Subscribe(SliderAo1_ValueChanged);
 
                 _sliderAo2 = new Slider(dMin, dMax, dMin);
                 cellWrapper.Children.Add(_sliderAo2);
                 _sliderAo2.SetBinding(Slider.ValueProperty, new Binding("Self", BindingMode.Default, new DoublePropertyValueConverter(), "Sensor.Parameter2"));
-                var cp2 = Observable.FromEventPattern<ValueChangedEventArgs>(_sliderAo2, "ValueChanged");
-                var ndig2 = cp2
+                var valueChanges2 = Observable.FromEventPattern<ValueChangedEventArgs>(_sliderAo2, "ValueChanged");
+                var throttledValues2 = valueChanges2
                     .Select(eventPattern => eventPattern.EventArgs.NewValue)
                     .Throttle(TimeSpan.FromMilliseconds(150));
-                ndig2.ObserveOn(SynchronizationContext.Current)
+                throttledValues2.ObserveOn(SynchronizationContext.Current)
                     .Subscribe(SliderAo2_ValueChanged);
 
                 _sliderAo3 = new Slider(dMin, dMax, dMin);
                 cellWrapper.Children.Add(_sliderAo3);
                 _sliderAo3.SetBinding(Slider.ValueProperty, new Binding("Self", BindingMode.Default, new DoublePropertyValueConverter(), "Sensor.Parameter3"));
-                var cp3 = Observable.FromEventPattern<ValueChangedEventArgs>(_sliderAo3, "ValueChanged");
-                var ndig3 = cp3
+                var valueChanges3 = Observable.FromEventPattern<ValueChangedEventArgs>(_sliderAo3, "ValueChanged");
+                var throttledValues3 = valueChanges3
                     .Select(eventPattern => eventPattern.EventArgs.NewValue)
                     .Throttle(TimeSpan.FromMilliseconds(150));
-                ndig3.ObserveOn(SynchronizationContext.Current)
+                throttledValues3.ObserveOn(SynchronizationContext.Current)
                     .Subscribe(SliderAo3_ValueChanged);
 
 

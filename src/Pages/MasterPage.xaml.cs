@@ -15,15 +15,14 @@ namespace EasyIoTCloud.Pages
 		public MasterPage ()
 		{
 			InitializeComponent ();
-			System.Collections.Generic.List<MasterPageItem> TitleMenu;
-			TitleMenu = new System.Collections.Generic.List<MasterPageItem> ();
+			var titleMenu = new List<MasterPageItem> ();
 
 			// Entries appear in the menu in the order they are added.
-			TitleMenu.Add (new MasterPageItem { Title = "Login", TargetType = typeof(LoginPage) }); 
-			TitleMenu.Add (new MasterPageItem { Title = "Control", TargetType = typeof(ControlPage) }); 
-			TitleMenu.Add (new MasterPageItem { Title = "About", TargetType = typeof(AboutPage) });
+			titleMenu.Add (new MasterPageItem { Title = "Login", TargetType = typeof(LoginPage) }); 
+			titleMenu.Add (new MasterPageItem { Title = "Control", TargetType = typeof(ControlPage) }); 
+			titleMenu.Add (new MasterPageItem { Title = "About", TargetType = typeof(AboutPage) });
 
-			listView.ItemsSource = TitleMenu;
+			listView.ItemsSource = titleMenu;
 		}
 	}
 }
